@@ -36,6 +36,7 @@ namespace DirectShowLib
 	public interface IMediaControl
 	{
 		void Run();
+		void Stop();
 	}
 
 	public class FilterGraph : IGraphBuilder, IVideoWindow, IMediaControl
@@ -79,6 +80,11 @@ namespace DirectShowLib
 			m_objTimer.Tick += new EventHandler(this.ShowFrame);
 			ShowFrame(this, EventArgs.Empty);
 			m_objTimer.Start();
+		}
+
+		public void Stop()
+		{
+			m_objTimer.Stop();
 		}
 
 		private void ShowFrame(object sender, EventArgs e)

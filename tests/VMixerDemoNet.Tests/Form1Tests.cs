@@ -62,6 +62,28 @@ namespace VMixerDemoNet.Tests
 		}
 
 		[Fact]
+		public void LoadFilesAgainOrClosingStopsTheFilesShown()
+		{
+			LoadFiles(m_strMedia1, m_strMedia2);
+			PictureBox objFirstWindow = (PictureBox) Field<Panel>("panelPreview").Controls[0];
+			// A cancelled Load Files leaves the files shown running; one that goes on stops them, and so does closing
+			LoadFiles(null, null);
+			CheckMode("radioBoth");
+			AssertColor(GREEN, 75, 33);
+
+			LoadFiles(m_strMedia1, m_strMedia2);
+			Image objFrame = objFirstWindow.Image;
+			AssertColor(RED, 75, 33);
+			Assert.Same(objFrame, objFirstWindow.Image);
+
+			PictureBox objSecondWindow = (PictureBox) Field<Panel>("panelPreview").Controls[0];
+			m_objForm.Close();
+			objFrame = objSecondWindow.Image;
+			ShowFrames();
+			Assert.Same(objFrame, objSecondWindow.Image);
+		}
+
+		[Fact]
 		public void LoadFilesWithFileThatIsNoImageShowsErrorAndGoesOn()
 		{
 			string strText = Path.Combine(m_strFolder, "text.txt");
@@ -189,14 +211,19 @@ namespace VMixerDemoNet.Tests
 		// Reads the colour of the picture in the preview panel, once the video window has shown the mixer's next frame
 		private void AssertColor(Color colorExpected, int nX, int nY)
 		{
+			ShowFrames();
+			Color colorActual = ((Bitmap) ((PictureBox) Field<Panel>("panelPreview").Controls[0]).Image).GetPixel(nX, nY);
+			Assert.True(Math.Abs(colorActual.R - colorExpected.R) < 4 && Math.Abs(colorActual.G - colorExpected.G) < 4
+				&& Math.Abs(colorActual.B - colorExpected.B) < 4, colorExpected + " expected, " + colorActual + " seen");
+		}
+
+		private static void ShowFrames()
+		{
 			DateTime timeEnd = DateTime.Now.AddMilliseconds(200);
 			while (DateTime.Now < timeEnd)
 			{
 				Application.DoEvents();
 			}
-			Color colorActual = ((Bitmap) ((PictureBox) Field<Panel>("panelPreview").Controls[0]).Image).GetPixel(nX, nY);
-			Assert.True(Math.Abs(colorActual.R - colorExpected.R) < 4 && Math.Abs(colorActual.G - colorExpected.G) < 4
-				&& Math.Abs(colorActual.B - colorExpected.B) < 4, colorExpected + " expected, " + colorActual + " seen");
 		}
 	}
 }

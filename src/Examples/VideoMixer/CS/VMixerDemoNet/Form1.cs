@@ -40,6 +40,10 @@ namespace VMixerDemoNet
 		{
 			if( disposing )
 			{
+				if (m_objFilterGraph != null)
+				{
+					((IMediaControl) m_objFilterGraph).Stop();
+				}
 				if(components != null)
 				{
 					components.Dispose();
@@ -165,6 +169,7 @@ namespace VMixerDemoNet
 
 		private void buttonFiles_Click(object sender, System.EventArgs e)
 		{
+			FilterGraph	objOldFilterGraph = m_objFilterGraph;
 			m_objFilterGraph = new FilterGraph();
 			IGraphBuilder		objGraphBuilder;
 
@@ -188,8 +193,16 @@ namespace VMixerDemoNet
 			{
 				if (strMedia1 == "")
 				{
+					objOpenDialog.Dispose();
+					m_objFilterGraph = objOldFilterGraph;
 					return;
 				}
+			}
+			objOpenDialog.Dispose();
+
+			if (objOldFilterGraph != null)
+			{
+				((IMediaControl) objOldFilterGraph).Stop();
 			}
 
 			try
