@@ -30,11 +30,9 @@ namespace VIDEOMIXERLib
 		private tagRECT[]	m_arrSources = new tagRECT[2];
 		private tagRECT[]	m_arrDestinations = new tagRECT[2];
 		private int[]	m_arrAlpha = { 255, 255 };
-		private int	m_nSyncSource;
 
 		public void SetSyncSources(int nSource)
 		{
-			m_nSyncSource = nSource;
 		}
 
 		public void EnableStream(int nStream, int nEnable)
